@@ -14,6 +14,7 @@ namespace ac3_repack {
             BinaryWriter bpb = new BinaryWriter(File.Open(outBPB, FileMode.Append));
 
             String[] subDirs = Directory.GetFileSystemEntries(inDir);
+            Array.Sort(subDirs, StringComparer.OrdinalIgnoreCase);
             for (int i = 0; i < subDirs.Length; i++) {
                 uint dOff = (uint)bpc.BaseStream.Position;
                 uint size = 0;
@@ -47,6 +48,7 @@ namespace ac3_repack {
         }
         static uint Repack(string path, uint offset, BinaryWriter bpb) {
             String[] filenames = Directory.GetFileSystemEntries(path);
+            Array.Sort(filenames, StringComparer.OrdinalIgnoreCase);
             bpb.Write((uint)filenames.Length);
             uint fTableOffset = (uint)bpb.BaseStream.Position;
             bpb.BaseStream.Seek(filenames.Length * 4, SeekOrigin.Current);
