@@ -46,30 +46,30 @@ namespace ac3_repack {
             bpc.Close();
 
         }
-        static uint Repack(string path, uint offset, BinaryWriter bpb) {
+        static uint Repack(string path, uint offset, BinaryWriter bpc) {
             String[] filenames = Directory.GetFileSystemEntries(path);
             Array.Sort(filenames, StringComparer.OrdinalIgnoreCase);
-            bpb.Write((uint)filenames.Length);
-            uint fTableOffset = (uint)bpb.BaseStream.Position;
-            bpb.BaseStream.Seek(filenames.Length * 4, SeekOrigin.Current);
+            bpc.Write((uint)filenames.Length);
+            uint fTableOffset = (uint)bpc.BaseStream.Position;
+            bpc.BaseStream.Seek(filenames.Length * 4, SeekOrigin.Current);
             List<uint> offsets = new List<uint>();
             for (int i = 0; i < filenames.Length; i++) {
-                offsets.Add((uint)bpb.BaseStream.Position - offset);
+                offsets.Add((uint)bpc.BaseStream.Position - offset);
                 if (Directory.Exists(filenames[i])) {
-                    Repack(filenames[i], (uint)bpb.BaseStream.Position, bpb);
+                    Repack(filenames[i], (uint)bpc.BaseStream.Position, bpc);
                 }
                 else {
                     BinaryReader reader = new BinaryReader(File.OpenRead(filenames[i]));
-                    bpb.Write(reader.ReadBytes((int)reader.BaseStream.Length));
+                    bpc.Write(reader.ReadBytes((int)reader.BaseStream.Length));
                     reader.Close();
                 }
             }
-            bpb.BaseStream.Seek(fTableOffset, SeekOrigin.Begin);
+            bpc.BaseStream.Seek(fTableOffset, SeekOrigin.Begin);
             for (int i = 0; i < offsets.Count; i++) {
-                bpb.Write(offsets[i]);
+                bpc.Write(offsets[i]);
             }
-            bpb.BaseStream.Seek(0, SeekOrigin.End);
-            return (uint)bpb.BaseStream.Position - offset;
+            bpc.BaseStream.Seek(0, SeekOrigin.End);
+            return (uint)bpc.BaseStream.Position - offset;
         }
     }
 }
