@@ -38,7 +38,7 @@ namespace ac3_repack {
 
                 bpb.BaseStream.Seek(0, SeekOrigin.End);
                 bpb.Write((size >> 2) | 0xE0000000);
-                bpb.Write((uint)(dOff / 2048));
+                bpb.Write(dOff / 2048);
 
             }
 
